@@ -262,7 +262,7 @@ namespace TVDBMoviePlugin
             // The three-letter codes match the language and country codes compared against the
             // database records, for example "de" becomes "deu".
             string tvdbLang = CultureInfo.GetCultureInfo(MovingPicturesCore.Settings.DataProviderLanguageCode).ThreeLetterISOLanguageName;
-            string tvdbCountry = RegionInfo.CurrentRegion.ThreeLetterISORegionName;
+            string tvdbCountry = RegionInfo.CurrentRegion.ThreeLetterISORegionName.ToLowerInvariant();
 
             if (movieSignature.ImdbId != null)
             {
@@ -414,7 +414,7 @@ namespace TVDBMoviePlugin
         public UpdateResults Update(DBMovieInfo movie)
         {
             string tvdbLang = CultureInfo.GetCultureInfo(MovingPicturesCore.Settings.DataProviderLanguageCode).ThreeLetterISOLanguageName;
-            string tvdbCountry = RegionInfo.CurrentRegion.ThreeLetterISORegionName;
+            string tvdbCountry = RegionInfo.CurrentRegion.ThreeLetterISORegionName.ToLowerInvariant();
 
             if (movie == null)
             {
