@@ -175,18 +175,18 @@ namespace TVDBMoviePlugin
 
                 if (movieExt.ContentRatings != null && movieExt.ContentRatings.Count > 0)
                 {
-                    string cw = "";
+                    string certification = "";
                     // The certification for the user's region is preferred, then "usa". If neither
                     // exists, an empty string is stored rather than leaving the previous value.
                     if (movieExt.ContentRatings.Count(c => c.Country == tvdbCountry) > 0)
                     {
-                        cw = movieExt.ContentRatings.FirstOrDefault(c => c.Country == tvdbCountry).Name;
+                        certification = movieExt.ContentRatings.FirstOrDefault(c => c.Country == tvdbCountry).Name;
                     }
                     else if (movieExt.ContentRatings.Count(c => c.Country == "usa") > 0)
                     {
-                        cw = movieExt.ContentRatings.FirstOrDefault(c => c.Country == "usa").Name;
+                        certification = movieExt.ContentRatings.FirstOrDefault(c => c.Country == "usa").Name;
                     }
-                    movie.Certification = cw;
+                    movie.Certification = certification;
                 }
 
                 // The first release date is the default, and a release in the user's region
@@ -389,15 +389,15 @@ namespace TVDBMoviePlugin
                 // chosen, and if there is none, the first of any language.
                 if (movieExt.Artworks.Count(a => a.Type == 15) > 0)
                 {
-                    ICollection<ArtworkBaseRecord> artworkBaseRecord = movieExt.Artworks.Where(a => a.Type == 15).ToArray();
+                    ICollection<ArtworkBaseRecord> backdrops = movieExt.Artworks.Where(a => a.Type == 15).ToArray();
 
-                    if (artworkBaseRecord.Count(a => a.Language == tvdbLang)>0)
+                    if (backdrops.Count(a => a.Language == tvdbLang)>0)
                     {
-                        tempImage = artworkBaseRecord.FirstOrDefault(a => a.Language == tvdbLang).Image;
+                        tempImage = backdrops.FirstOrDefault(a => a.Language == tvdbLang).Image;
                     }
                     else
                     {
-                        tempImage = artworkBaseRecord.FirstOrDefault().Image;
+                        tempImage = backdrops.FirstOrDefault().Image;
                     }
                     if (movie.AddBackdropFromURL(tempImage) == MovieResources.ImageLoadResults.SUCCESS)
                         return true;
