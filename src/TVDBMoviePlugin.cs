@@ -164,13 +164,13 @@ namespace TVDBMoviePlugin
                 if (movieExt.Characters != null)
                 {
                     if (movieExt.Characters.Count(t => t.PeopleType == "Actor") > 0)
-                        movie.Actors.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Actor").Select(y => y.PersonName).AsEnumerable());
+                        movie.Actors.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Actor").Select(y => y.PersonName));
 
                     if (movieExt.Characters.Count(t => t.PeopleType == "Director") > 0)
-                        movie.Directors.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Director").Select(y => y.PersonName).AsEnumerable());
+                        movie.Directors.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Director").Select(y => y.PersonName));
 
                     if (movieExt.Characters.Count(t => t.PeopleType == "Writer") > 0)
-                        movie.Writers.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Writer").Select(y => y.PersonName).AsEnumerable());
+                        movie.Writers.AddRange(movieExt.Characters.Where(t => t.PeopleType == "Writer").Select(y => y.PersonName));
                 }
 
                 if (movieExt.ContentRatings != null && movieExt.ContentRatings.Count > 0)
@@ -321,9 +321,7 @@ namespace TVDBMoviePlugin
 
             if (movie.ImdbID != null && movie.ImdbID.Trim().Length >= 9)
             {
-                string mtrim = movie.ImdbID.Trim();
-
-                var results = APIv4.APIv4.Instance.GetSearchResultsByRemoteId(mtrim);
+                var results = APIv4.APIv4.Instance.GetSearchResultsByRemoteId(movie.ImdbID.Trim());
 
                 if (results != null && results.Count > 0 && results.FirstOrDefault().Movie != null)
                 {
@@ -378,8 +376,7 @@ namespace TVDBMoviePlugin
                 return false;
             }
 
-            string tvdbLangCode = MovingPicturesCore.Settings.DataProviderLanguageCode;
-            string tvdbLang = CultureInfo.GetCultureInfo(tvdbLangCode).ThreeLetterISOLanguageName;
+            string tvdbLang = CultureInfo.GetCultureInfo(MovingPicturesCore.Settings.DataProviderLanguageCode).ThreeLetterISOLanguageName;
             string tempImage = "";
 
             MovieExtendedRecord movieExt = APIv4.APIv4.Instance.GetMovieExtended(Convert.ToInt32(tvdbID));
@@ -435,7 +432,7 @@ namespace TVDBMoviePlugin
             {
                 // The identifier is written back so the next update finds the id directly, without
                 // an IMDb search.
-                movie.GetSourceMovieInfo(SourceInfo).Identifier = tvdbID.ToString();
+                movie.GetSourceMovieInfo(SourceInfo).Identifier = tvdbID;
                 // Only the values the library treats as updatable are copied from the freshly
                 // mapped movie.
                 movie.CopyUpdatableValues(newMovie);
