@@ -1,5 +1,5 @@
-// The plug-in's jobs and the rules they rest on, through the plug-in as the host joins it, against
-// the replacement server from stubs/TvdbApi started on a free loopback port.
+// The plug-in's provider calls and the rules they rest on, through the plug-in as the host
+// joins it, against the replacement server from stubs/TvdbApi started on a free loopback port.
 using System;
 using System.Globalization;
 using System.IO;
