@@ -223,9 +223,9 @@ namespace TVDBMoviePlugin
                     }
                 }
 
-                // Unlike the other lists, Spoken_languages is not null-checked before it is
-                // joined. Languages are stored pipe-separated, for example "eng|fra".
-                movie.Language = string.Join("|", movieExt.Spoken_languages.ToArray());
+                // Languages are stored pipe-separated, for example "eng|fra".
+                if (movieExt.Spoken_languages != null)
+                    movie.Language = string.Join("|", movieExt.Spoken_languages.ToArray());
 
                 // Studios, production companies and studio companies are merged in that order.
                 // Each Contains check skips a name already present, so a company listed in more

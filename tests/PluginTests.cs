@@ -98,6 +98,8 @@ public class PluginTests
         Assert.StartsWith("A harbor master", movie.Summary);
         Assert.Equal("PG-13", movie.Certification);
         Assert.Equal(new DateTime(2010, 3, 5), movie.ReleaseDate);
+        // A record without spoken languages still maps.
+        Assert.Null(Get("Glass Mountain")[0].Language);
     }
 
     [Fact]
