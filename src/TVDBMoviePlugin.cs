@@ -275,7 +275,7 @@ namespace TVDBMoviePlugin
                     }
                 }
             }
-            else if (movieSignature.Year != 0)
+            if (matchedMovies.Count == 0 && movieSignature.Year != 0)
             {
                 var resultsWithYear = APIv4.APIv4.Instance.GetSearchResults(movieSignature.Title, "movie", movieSignature.Year);
                 foreach (SearchResult resultWithYear in resultsWithYear)
@@ -289,7 +289,7 @@ namespace TVDBMoviePlugin
                     }
                 }
             }
-            else
+            if (matchedMovies.Count == 0)
             {
                 var resultsWithoutYear = APIv4.APIv4.Instance.GetSearchResults(movieSignature.Title, "movie");
                 foreach (SearchResult resultWithoutYear in resultsWithoutYear)

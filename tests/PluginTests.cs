@@ -69,6 +69,9 @@ public class PluginTests
         Assert.Equal("Glass Mountain", Assert.Single(Get("Harbor", 2010, "tt9100103")).Title);
         Assert.Equal(new[] { "The Silent Harbor", "Harbor Lights" }, Get("Harbor").Select(m => m.Title));
         Assert.Empty(Get("Nothing like it"));
+        // An IMDb id the database lacks falls back to the title, and a year with no match to the title alone.
+        Assert.Equal("The Silent Harbor", Assert.Single(Get("Harbor", 2010, "tt0000001")).Title);
+        Assert.Equal(2, Get("Harbor", 2011).Length);
     }
 
     [Fact]
